@@ -38,7 +38,7 @@ public class FileManager : IFileManager
 
     public async Task<bool> SaveAsJsonAsync(DirectoryInfo directoryInfo,
         string fileName,
-        (Dictionary<long, byte[]> Updated, int Version) storage,
+        (Dictionary<long, byte[]> data, int fromVersion) storage,
         CancellationToken cancellationToken)
     {
         // Assigning DefaultSettings changes the default for every later JsonConvert call in the
@@ -95,7 +95,7 @@ public class FileManager : IFileManager
     
     public async Task<bool> SaveAsBinAsync(DirectoryInfo directoryInfo, 
         string fileName,
-        (Dictionary<long, byte[]> Updated, int Version) storage,
+        (Dictionary<long, byte[]> data, int fromVersion) storage,
         CancellationToken cancellationToken)
     {
         if (!DirectoryExist(directoryInfo.FullName))
