@@ -7,11 +7,13 @@ using Xunit;
 
 namespace PELNOVAN.CLI.SyncStorage.Tests;
 
-public class FileManagerTests
+public class FileManagerTests : IDisposable
 {
     private readonly IFileManager _fileManager = new FileManager();
     private readonly DirectoryInfo _directory = Directory.CreateTempSubdirectory();
     private readonly (Dictionary<long, byte[]> data, int fromVersion) _storage = (new() { [7] = [1, 2] }, 5);
+
+    public void Dispose() => _directory.Delete(true);
 
     [Fact]
     public async Task SavesTupleAsJson()
