@@ -65,7 +65,7 @@ public class SaveCommandHandler : ICommandHandler
     private async Task<bool> SaveAsync(DirectoryInfo di, CancellationToken token)
     {
         // For values below 1 the file name carries no branch id, e.g. -1 gives
-        // SyncStorageResult_at_dd-MM-yyyy-hh-mm.json.
+        // SyncStorageResult_at_dd-MM-yyyy-HH-mm.json.
         var fileName = BranchId < 1 ? _fileManager.GenerateFileName(Format) : _fileManager.GenerateFileName(Format, BranchId);
 
         var storage = BranchId < 1

@@ -28,12 +28,12 @@ public class FileManager : IFileManager
             _ => throw new ArgumentException($"Unknown file format {nameof(fileFormat)}")
         };
 
-        // Names carry the local time to the minute with a 12-hour hour, e.g.
-        // SyncStorageResult_BranchId=5_at_dd-MM-yyyy-hh-mm.json. Two runs in the same minute
+        // Names carry the local time to the minute with a 24-hour hour, e.g.
+        // SyncStorageResult_BranchId=5_at_dd-MM-yyyy-HH-mm.json. Two runs in the same minute
         // produce the same name, and the later run overwrites the file.
         return branchId.HasValue 
-            ? $"SyncStorageResult_BranchId={branchId}_at_{DateTime.UtcNow.ToLocalTime():dd-MM-yyyy-hh-mm}{extension}" 
-            : $"SyncStorageResult_at_{DateTime.UtcNow.ToLocalTime():dd-MM-yyyy-hh-mm}{extension}";
+            ? $"SyncStorageResult_BranchId={branchId}_at_{DateTime.UtcNow.ToLocalTime():dd-MM-yyyy-HH-mm}{extension}" 
+            : $"SyncStorageResult_at_{DateTime.UtcNow.ToLocalTime():dd-MM-yyyy-HH-mm}{extension}";
     }
 
     public async Task<bool> SaveAsJsonAsync(DirectoryInfo directoryInfo,
