@@ -62,8 +62,6 @@ internal class Program
 
     private static CommandLineBuilder GetCommandLine()
     {
-        var builder = new CommandLineBuilder(new SaveCommand("Use this tool to save storage data as file."));
-
-        return builder;
+        return new CommandLineBuilder(new SaveCommand("Use this tool to save storage data as file."));
     }
 }

@@ -34,14 +34,13 @@ public class SaveCommandHandler : ICommandHandler
     public async Task<int> InvokeAsync(InvocationContext context)
     {
         var tokenSource = new CancellationTokenSource();
-        var token = tokenSource.Token;
 
         AnsiConsole.Write(
             new FigletText("PELNOVAN save storage result:")
                 .Centered()
                 .Color(Color.Aqua));
 
-        AnsiConsole.WriteLine(context.ParseResult.ToString()!);
+        AnsiConsole.WriteLine(context.ParseResult.ToString());
         AnsiConsole.Write(new Text($"BranchId = {BranchId}", new Style(foreground: Color.Yellow)));
         AnsiConsole.WriteLine();
         AnsiConsole.Write(new Text($"FileFormat = {Format}", new Style(foreground: Color.Yellow)));
@@ -52,7 +51,7 @@ public class SaveCommandHandler : ICommandHandler
         // written, after all data has been fetched.
         var di = new DirectoryInfo(Output);
         
-        var result = await SaveAsync(di, token);
+        var result = await SaveAsync(di, tokenSource.Token);
 
         tokenSource?.Cancel();
         tokenSource?.Dispose();
@@ -88,12 +87,11 @@ public class SaveCommandHandler : ICommandHandler
         CancellationToken token)
     {
         // Only Bin and Json are handled; any other value throws before a file is opened.
-        var result = Format switch
+        return Format switch
         {
             FileFormatEnum.Bin => await _fileManager.SaveAsBinAsync(di, fileName, data, token),
             FileFormatEnum.Json => await _fileManager.SaveAsJsonAsync(di, fileName, data, token),
             _ => throw new ArgumentException($"Unknown file format {nameof(Format)}")
         };
-        return result;
     }
 }
