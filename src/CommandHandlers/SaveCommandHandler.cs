@@ -72,13 +72,13 @@ public class SaveCommandHandler : ICommandHandler
             : await _syncStorageService.GetStorageDataByBranchId(BranchId, token);
 
         // A file is written even when no branch is active; it then holds an empty list.
-        var storeIntoFileAsync = await StoreIntoFileAsync(di, fileName, storage, token);
-        if (storeIntoFileAsync)
+        var isSaved = await StoreIntoFileAsync(di, fileName, storage, token);
+        if (isSaved)
         {
             AnsiConsole.Write(new Text("SyncStorage result saved to file: " + Path.Combine(di.FullName, fileName), new Style(foreground: Color.Aqua)));
         }
 
-        return storeIntoFileAsync;
+        return isSaved;
     }
 
     private async Task<bool> StoreIntoFileAsync(DirectoryInfo di,
